@@ -62,7 +62,7 @@ namespace MelvoFen {
             : this(WinTrustDataChoice.Catalog, wci.MarshalOut()) {
             this.data.StateAction    = WinTrustDataStateAction.Verify;
             this.data.RevocationChecks = WinTrustDataRevocationChecks.WholeChain;
-            this.data.ProvFlags        = WinTrustDataProvFlags.Zero;
+            this.data.ProvFlags       &= WinTrustDataProvFlags.DisableMD2andMD4;
             this.data.URLReference     = IntPtr.Zero;
             this.data.PolicyCallbackData = IntPtr.Zero;
             this.data.SIPClientData      = IntPtr.Zero;

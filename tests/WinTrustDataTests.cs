@@ -13,7 +13,9 @@ namespace MelvoFen {
                 Assert.Equal(WinTrustDataChoice.Catalog, d.UnionChoice);
                 Assert.Equal(WinTrustDataStateAction.Verify, d.StateAction);
                 Assert.Equal(WinTrustDataRevocationChecks.WholeChain, d.RevocationChecks);
-                Assert.Equal(WinTrustDataProvFlags.Zero, d.ProvFlags);
+                // Only the MD2/MD4 flag stays, set from 6.2 on (Windows, or the kernel's version elsewhere).
+                bool md = Environment.OSVersion.Version >= new Version(6, 2);
+                Assert.Equal(md ? WinTrustDataProvFlags.DisableMD2andMD4 : WinTrustDataProvFlags.Zero, d.ProvFlags);
                 Assert.Equal(WinTrustDataUIChoice.None, d.UIChoice);
                 Assert.Equal(WinTrustDataUIContext.Execute, d.UIContext);
 

@@ -22,7 +22,6 @@ namespace MelvoFen {
 
     [Flags]
     internal enum WinTrustDataProvFlags : uint {
-        Zero                            = 0,
         RevocationCheckChainExcludeRoot = 0x80,
         DisableMD2andMD4                = 0x2000
     }

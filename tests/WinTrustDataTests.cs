@@ -15,7 +15,7 @@ namespace MelvoFen {
                 Assert.Equal(WinTrustDataRevocationChecks.WholeChain, d.RevocationChecks);
                 // Only the MD2/MD4 flag stays, set from 6.2 on (Windows, or the kernel's version elsewhere).
                 bool md = Environment.OSVersion.Version >= new Version(6, 2);
-                Assert.Equal(md ? WinTrustDataProvFlags.DisableMD2andMD4 : WinTrustDataProvFlags.Zero, d.ProvFlags);
+                Assert.Equal(md ? WinTrustDataProvFlags.DisableMD2andMD4 : default, d.ProvFlags);
                 Assert.Equal(WinTrustDataUIChoice.None, d.UIChoice);
                 Assert.Equal(WinTrustDataUIContext.Execute, d.UIContext);
 
